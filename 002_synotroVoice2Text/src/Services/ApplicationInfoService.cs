@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using Prism.Events;
 using synotro.Voice2Text.Contracts.Services;
 using synotro.Voice2Text.Models;
 using synotro.Voice2Text.Properties;

@@ -13,9 +13,7 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using Prism.Regions;
 using synotro.Voice2Text.Contracts.Services;
-using synotro.Voice2Text.Contracts.Views;
 using synotro.Voice2Text.Core.Contracts.Services;
-using synotro.Voice2Text.Core.Models;
 using synotro.Voice2Text.Helpers;
 using synotro.Voice2Text.Models;
 using synotro.Voice2Text.Properties;
@@ -156,8 +154,8 @@ public class ConfirmSettingsViewModel : BindableBase
             if ((bool)obj == false) return;     // IsOpen = false
 
             // 更新内容チェック
-            string fullpath = RecentTextFiles[0].FullPath?.Value;
-            string relationpath = RecentTextFiles[0].RelationFile?.Value;
+            string fullpath = RecentTextFiles.FirstOrDefault()?.FullPath?.Value;
+            string relationpath = RecentTextFiles.FirstOrDefault()?.RelationFile?.Value;
 
             bool isNewData = false;
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using synotro.Voice2Text.Contracts.Services;
 using synotro.Voice2Text.Models;
 
-using synotro.CommonDialogService.Messages.ForEventAggregator;
 using synotro.CommonDialogService.Services.ApiPack;
 
 using Prism.Commands;

@@ -19,8 +19,6 @@ using System.Reactive.Disposables;
 using System.Reactive;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using Prism.Events;
-using ControlzEx.Behaviors;
 using synotro.Voice2Text.Models;
 using System.Windows;
 

@@ -1,0 +1,8 @@
+namespace synotro.Voice2Text.Contracts.Services;
+
+public interface IPersistAndRestoreService
+{
+    void PersistData();
+
+    void RestoreData();
+}

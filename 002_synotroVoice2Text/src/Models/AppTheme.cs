@@ -1,0 +1,8 @@
+namespace synotro.Voice2Text.Models;
+
+public enum AppTheme
+{
+    Default,
+    Light,
+    Dark
+}

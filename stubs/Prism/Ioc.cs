@@ -1,0 +1,73 @@
+// Stand-in for Prism's Prism.Ioc and Prism.Unity.PrismApplication over a Unity container: called members only.
+using System;
+using System.Windows;
+using Prism.Ioc;
+using Prism.Logging;
+using Prism.Mvvm;
+using Prism.Regions;
+using Unity;
+
+namespace Prism.Ioc
+{
+    public interface IContainerProvider
+    {
+        T Resolve<T>();
+    }
+
+    public interface IContainerRegistry
+    {
+        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
+        IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
+        IContainerRegistry RegisterSingleton<T>();
+        IContainerRegistry RegisterInstance<T>(T instance);
+        IContainerRegistry RegisterForNavigation<TView>(string name);
+    }
+
+    internal class UnityContainerExtension : IContainerProvider, IContainerRegistry
+    {
+        public IUnityContainer Instance { get; } = new UnityContainer();
+
+        public T Resolve<T>() => Instance.Resolve<T>();
+        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom { Instance.RegisterType<TFrom, TTo>(); return this; }
+        public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom { Instance.RegisterSingleton<TFrom, TTo>(); return this; }
+        public IContainerRegistry RegisterSingleton<T>() { Instance.RegisterSingleton<T>(); return this; }
+        public IContainerRegistry RegisterInstance<T>(T instance) { Instance.RegisterInstance(instance); return this; }
+        public IContainerRegistry RegisterForNavigation<TView>(string name) { Instance.RegisterType(typeof(object), typeof(TView), name); return this; }
+    }
+}
+
+namespace Prism.Unity
+{
+    /// <summary>
+    /// At start: registers the container, the region manager and the logger, then RegisterTypes,
+    /// CreateShell and OnInitialized, which shows the shell.
+    /// </summary>
+    public abstract class PrismApplication : Application
+    {
+        private readonly UnityContainerExtension _container = new UnityContainerExtension();
+
+        public IContainerProvider Container => _container;
+
+        protected Window MainShell { get; private set; }
+
+        protected abstract Window CreateShell();
+
+        protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
+
+        protected virtual void OnInitialized() => MainShell.Show();
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            var unity = _container.Instance;
+            ViewModelLocator.Factory = type => unity.Resolve(type);
+            _container.RegisterInstance<IContainerProvider>(_container);
+            _container.RegisterInstance<IRegionManager>(new RegionManager(name => unity.Resolve<object>(name)));
+            _container.RegisterSingleton<ILoggerFacade, DebugLogger>();
+            RegisterTypes(_container);
+            MainShell = CreateShell();
+            MainWindow = MainShell;
+            OnInitialized();
+        }
+    }
+}
