@@ -16,9 +16,7 @@ namespace Prism.Ioc
 
     public interface IContainerRegistry
     {
-        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
-        IContainerRegistry RegisterSingleton<T>();
         IContainerRegistry RegisterInstance<T>(T instance);
         IContainerRegistry RegisterForNavigation<TView>(string name);
     }
@@ -28,9 +26,7 @@ namespace Prism.Ioc
         public IUnityContainer Instance { get; } = new UnityContainer();
 
         public T Resolve<T>() => Instance.Resolve<T>();
-        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom { Instance.RegisterType<TFrom, TTo>(); return this; }
         public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom { Instance.RegisterSingleton<TFrom, TTo>(); return this; }
-        public IContainerRegistry RegisterSingleton<T>() { Instance.RegisterSingleton<T>(); return this; }
         public IContainerRegistry RegisterInstance<T>(T instance) { Instance.RegisterInstance(instance); return this; }
         public IContainerRegistry RegisterForNavigation<TView>(string name) { Instance.RegisterType(typeof(object), typeof(TView), name); return this; }
     }

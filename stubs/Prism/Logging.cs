@@ -4,9 +4,9 @@ using System.Diagnostics;
 
 namespace Prism.Logging
 {
-    public enum Category { Debug, Exception, Info, Warn }
+    public enum Category { Debug, Exception }
 
-    public enum Priority { None, High, Medium, Low }
+    public enum Priority { None, High }
 
     public interface ILoggerFacade
     {

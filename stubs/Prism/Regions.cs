@@ -9,13 +9,8 @@ namespace Prism.Regions
 {
     public class NavigationContext
     {
-        public NavigationContext(IRegionNavigationService navigationService, Uri uri)
-        {
-            NavigationService = navigationService;
-            Uri = uri;
-        }
+        public NavigationContext(Uri uri) => Uri = uri;
 
-        public IRegionNavigationService NavigationService { get; }
         public Uri Uri { get; }
     }
 
@@ -115,7 +110,7 @@ namespace Prism.Regions
 
         private void navigate(string target)
         {
-            var context = new NavigationContext(this, new Uri(target, UriKind.Relative));
+            var context = new NavigationContext(new Uri(target, UriKind.Relative));
             ((_host.Content as FrameworkElement)?.DataContext as INavigationAware)?.OnNavigatedFrom(context);
             if (!_views.TryGetValue(target, out var view) ||
                 (view.DataContext is INavigationAware aware && !aware.IsNavigationTarget(context)))

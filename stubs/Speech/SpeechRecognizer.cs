@@ -10,18 +10,16 @@ using NAudio.Wave;
 
 namespace Microsoft.CognitiveServices.Speech
 {
-    public enum ResultReason { NoMatch, RecognizingSpeech, RecognizedSpeech }
+    public enum ResultReason { RecognizingSpeech, RecognizedSpeech }
 
     public enum CancellationReason { Error, EndOfStream }
 
     public class SpeechConfig
     {
-        public string SubscriptionKey { get; private set; }
-        public string Region { get; private set; }
         public string SpeechRecognitionLanguage { get; set; } = "en-US";
 
-        public static SpeechConfig FromSubscription(string subscriptionKey, string region)
-            => new SpeechConfig { SubscriptionKey = subscriptionKey, Region = region };
+        /// <summary>The stand-in reaches no service, so the key and region go nowhere.</summary>
+        public static SpeechConfig FromSubscription(string subscriptionKey, string region) => new SpeechConfig();
     }
 
     public class SpeechRecognitionResult

@@ -53,11 +53,11 @@ public class ApplicationInfoService : IApplicationInfoService
         };
         _message.Add( workMessage );
 
-        // The newest message by timestamp becomes the latest. The list was just added to, so the
-        // result is never null.
+        // The newest message by timestamp becomes the latest; within one second, the last added.
+        // The list was just added to, so the result is never null.
         var latestMessage = _message
-            .OrderByDescending(x => x.NotificationDate.Value)
-            .FirstOrDefault();
+            .OrderBy(x => x.NotificationDate.Value)
+            .LastOrDefault();
         LatestMessage.Value = latestMessage;
         
     }
