@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Prism.Logging;
@@ -48,7 +49,7 @@ namespace synotro.Voice2Text.Core.Services
         public SpeechRecognizeServiceWithAzure(ILoggerFacade logger)
         {
             _logger = logger;
-            RecognitionLanguage = new ReactiveProperty<string>("ja-JP");
+            RecognitionLanguage = new ReactiveProperty<string>(SupportLanguages.Keys.First());
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using synotro.Voice2Text.ViewModels;
 
 namespace synotro.Voice2Text.Views
 {
@@ -7,6 +8,12 @@ namespace synotro.Voice2Text.Views
         public HelpView()
         {
             InitializeComponent();
+            // WebBrowser.Source は依存関係プロパティではないので、NavUri の変更ごとに移動する
+            var viewModel = (HelpViewModel)DataContext;
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(HelpViewModel.NavUri)) Browser.Navigate(viewModel.NavUri);
+            };
         }
     }
 }
