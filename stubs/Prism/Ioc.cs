@@ -35,7 +35,7 @@ namespace Prism.Ioc
 namespace Prism.Unity
 {
     /// <summary>
-    /// At start: registers the container, the region manager and the logger, then RegisterTypes,
+    /// At start: registers the region manager and the logger, then RegisterTypes,
     /// CreateShell and OnInitialized, which shows the shell.
     /// </summary>
     public abstract class PrismApplication : Application
@@ -44,25 +44,21 @@ namespace Prism.Unity
 
         public IContainerProvider Container => _container;
 
-        protected Window MainShell { get; private set; }
-
         protected abstract Window CreateShell();
 
         protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
 
-        protected virtual void OnInitialized() => MainShell.Show();
+        protected virtual void OnInitialized() => MainWindow.Show();
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
             var unity = _container.Instance;
             ViewModelLocator.Factory = type => unity.Resolve(type);
-            _container.RegisterInstance<IContainerProvider>(_container);
             _container.RegisterInstance<IRegionManager>(new RegionManager(name => unity.Resolve<object>(name)));
             _container.RegisterSingleton<ILoggerFacade, DebugLogger>();
             RegisterTypes(_container);
-            MainShell = CreateShell();
-            MainWindow = MainShell;
+            MainWindow = CreateShell();
             OnInitialized();
         }
     }
