@@ -116,7 +116,7 @@ namespace synotro.Voice2Text.Core.Services
                         Take = TimeSpan.FromSeconds(take),
                     };
 
-                    var playbackState = new WaveOutEvent();
+                    using var playbackState = new WaveOutEvent();
 
                     _audioPlayer = audioPlayer;
                     _playbackState = playbackState;
@@ -189,8 +189,11 @@ namespace synotro.Voice2Text.Core.Services
                 _writer2?.Close();
                 _waveIn2?.Dispose();
                 IsRecordingBusy.Value = false;
+                // Runs on the capture thread, where a throw would end the program, so a device
+                // error is logged instead.
                 if (e.Exception != null) {
-                    throw e.Exception;
+                    _logger.Log($"{e.Exception.Message}".AddCallerInfo(), Category.Exception, Priority.High);
+                    ErrorReason = e.Exception.Message;
                 }
             };
 
@@ -217,8 +220,11 @@ namespace synotro.Voice2Text.Core.Services
                 _writer1?.Close();
                 _waveIn1?.Dispose();
                 IsRecordingBusy.Value = false;
+                // Runs on the capture thread, where a throw would end the program, so a device
+                // error is logged instead.
                 if (e.Exception != null) {
-                    throw e.Exception;
+                    _logger.Log($"{e.Exception.Message}".AddCallerInfo(), Category.Exception, Priority.High);
+                    ErrorReason = e.Exception.Message;
                 }
             };
 
@@ -247,7 +253,13 @@ namespace synotro.Voice2Text.Core.Services
         public async Task<bool> ConvertWavFormat(string wavFile, int sampleRate, int sampleBits, int channels)
         {
             IsConvertingBusy.Value = true;
-            bool result = await Task.Run(() => { return convertWavFormat(wavFile, sampleRate, sampleBits, channels); });
+            bool result = false;
+            try {
+                result = await Task.Run(() => { return convertWavFormat(wavFile, sampleRate, sampleBits, channels); });
+            } catch (Exception ex) {
+                _logger.Log($"{ex.Message}".AddCallerInfo(), Category.Exception, Priority.High);
+                ErrorReason = ex.Message;
+            }
             IsConvertingBusy.Value = false;
 
             return result;

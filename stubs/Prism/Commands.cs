@@ -25,6 +25,8 @@ namespace Prism.Commands
             remove => CommandManager.RequerySuggested -= value;
         }
 
+        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
+
         public bool CanExecute(object parameter) => _canExecute(parameter is T t ? t : default);
 
         public void Execute(object parameter) => _execute(parameter is T t ? t : default);

@@ -20,7 +20,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string ExtensionList { get; }
     }
 
-    public abstract class CommonFileDialog
+    public abstract class CommonFileDialog : System.IDisposable
     {
         public string InitialDirectory { get; set; }
         public string Title { get; set; }
@@ -30,6 +30,9 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         protected abstract CommonDialog CreateDialog();
 
         protected abstract void ReadResult(CommonDialog dialog);
+
+        /// <summary>WPF's dialogs hold nothing to release once closed.</summary>
+        public void Dispose() { }
 
         public CommonFileDialogResult ShowDialog()
         {

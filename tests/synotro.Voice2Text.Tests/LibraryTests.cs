@@ -27,6 +27,18 @@ public class LibraryTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task AFailedConversionIsReportedAndLeavesTheServiceIdle()
+    {
+        var p = new TestProgram();
+        var wav = p.Wav("O20240106090000.wav", (true, 1));
+        File.WriteAllText(Path.ChangeExtension(wav, "bak"), "left over");
+
+        Assert.False(await p.Sound.ConvertWavFormat(wav, 8000, 16, 1));
+        Assert.False(p.Sound.IsConvertingBusy.Value);
+        Assert.NotEmpty(p.Sound.ErrorReason);
+    }
+
+    [Fact]
     public void FileServiceReadsBackWhatItSavedAndDefaultForAMissingFile()
     {
         var folder = Path.Combine(Directory.CreateTempSubdirectory("v2t").FullName, "config");

@@ -43,9 +43,13 @@ public class PageTests
         Assert.Equal(new[] { vm.RecentFiles[1].FullPath.Value, vm.RecentFiles[3].FullPath.Value },
             p.Files.TargetFiles.Select(f => f.FullPath.Value));
 
-        // 画面のラジオボタンは IsHistory が選ばれると IsLatest を外す
+        // 画面のラジオボタンは一つだけが選ばれる。Latest に戻してからチェックを外しても対象は変わらない
         vm.IsLatest.Value = false;
+        vm.IsHistory.Value = false;
         vm.IsLatest.Value = true;
+        vm.RecentFiles[1].Selected.Value = false;
+        vm.RecentFiles[3].Selected.Value = false;
+        vm.ListBoxSelectionChangedCommand.Execute(null);
         Assert.Equal(new[] { "I20240106090000.wav", "O20240106090000.wav" },
             p.Files.TargetFiles.Select(f => Path.GetFileName(f.FullPath.Value)).OrderBy(x => x));
     }
@@ -70,7 +74,36 @@ public class PageTests
         vm.SaveCommand.Execute(null);
 
         Assert.Equal(new[] { "00:00:00 - 00:00:01 one", "inserted", "00:00:01 - 00:00:02 " }, File.ReadAllLines(text));
-        Assert.Equal(new[] { "one", "inserted" }, p.Files.LoadTextFile(text).Select(t => t.Contents.Value));
+        Assert.Equal("one" + Environment.NewLine + "inserted", p.Files.LoadTextFile(text)[0].Contents.Value);
+    }
+
+    [Fact]
+    public void ConfirmShowsAndSavesTheFirstOfSeveralHistoryTranscripts()
+    {
+        var p = new TestProgram();
+        p.Wav("O20240105102030.wav", (true, 1));
+        p.Wav("O20240106090000.wav", (true, 1));
+        var older = p.Text("O20240105102030-20240105110000.txt", "00:00:00 - 00:00:01 older");
+        var newer = p.Text("O20240106090000-20240106100000.txt", "00:00:00 - 00:00:01 newer");
+        var settings = new ConfirmSettingsViewModel(p.Logger, p.Config, p.Files, new CommonFileDialogServiceWithWindowsAPICodePack());
+        var vm = NewConfirm(p);
+
+        settings.RecentTextFiles[0].Selected.Value = true;
+        settings.RecentTextFiles[1].Selected.Value = true;
+        settings.ListBoxSelectionChangedCommand.Execute(null);
+        Assert.Equal(new[] { "newer", "" }, vm.TextFileContents.Select(t => t.Contents.Value));
+        vm.SaveCommand.Execute(null);
+        Assert.Equal("00:00:00 - 00:00:01 newer", File.ReadAllLines(newer)[0]);
+        Assert.Equal(new[] { "00:00:00 - 00:00:01 older" }, File.ReadAllLines(older));
+        Assert.All(p.Files.RecentTextFiles, f => Assert.False(f.Description.IsDisposed));
+
+        settings.IsHistory.Value = false;
+        settings.IsLatest.Value = false;
+        settings.IsLatest.Value = true;
+        settings.RecentTextFiles[0].Selected.Value = false;
+        settings.RecentTextFiles[1].Selected.Value = false;
+        settings.ListBoxSelectionChangedCommand.Execute(null);
+        Assert.Equal(newer, Assert.Single(p.Files.TargetTextFiles).RelationFile.Value);
     }
 
     [Fact]

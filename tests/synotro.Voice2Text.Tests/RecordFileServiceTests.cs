@@ -48,29 +48,29 @@ public class RecordFileServiceTests
     [Fact]
     public void LoadTextFileGroupsLinesByKeyAndSaveTextFileWritesTheSameSegments()
     {
-        var file = _p.Text("t.txt", "00:00:01 - 00:00:02 a", "00:00:01 - 00:00:02 b", "free", "00:00:03 - 00:00:04 c");
+        var file = _p.Text("t.txt", "00:00:01 - 00:00:02 a", "00:00:01 - 00:00:02 b", "free", "00:00:03 - 00:00:04 c", "00:00:05 - 00:00:06 d");
 
         var segments = _p.Files.LoadTextFile(file);
 
-        Assert.Equal(new[] { "00:00:01|00:00:02|a\nb", "00:00:03|00:00:04|free\nc" },
-            segments.Take(2).Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value.Replace(Environment.NewLine, "\n")}"));
+        Assert.Equal(new[] { "00:00:01|00:00:02|a\nb\nfree", "00:00:03|00:00:04|c", "00:00:05|00:00:06|d" },
+            segments.Take(3).Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value.Replace(Environment.NewLine, "\n")}"));
 
-        var transcript = _p.Text("o.txt", "00:00:01 - 00:00:02 a", "00:00:03 - 00:00:04 c");
-        var lines = _p.Files.LoadTextFile(transcript);
-        _p.Files.SaveTextFile(transcript, lines.ToList());
-        Assert.Equal(lines.Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value}"),
-            _p.Files.LoadTextFile(transcript).Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value}"));
+        _p.Files.SaveTextFile(file, segments.ToList());
+        Assert.Equal(segments.Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value}"),
+            _p.Files.LoadTextFile(file).Select(s => $"{s.Start.Value}|{s.End.Value}|{s.Contents.Value}"));
     }
 
     [Fact]
     public void FindTargetTellsSpecificLatestOrHistory()
     {
         var older = _p.Wav("O20240105102030.wav", (true, 0.5));
-        var newer = _p.Wav("O20240106090000.wav", (true, 0.5));
+        var newer = _p.Wav("I20240106090000.wav", (true, 0.5));
         var olderText = _p.Text("O20240105102030-20240105110000.txt", "00:00:00 - 00:00:01 a");
-        var newerText = _p.Text("O20240106090000-20240106100000.txt", "00:00:00 - 00:00:01 b");
+        var newerText = _p.Text("I20240106090000-20240106100000.txt", "00:00:00 - 00:00:01 b");
 
         _p.Files.RecentTextFilesUpdate();
+
+        Assert.Equal(newerText, _p.Files.LatestTextFile.RelationFile.Value);
 
         Assert.Equal("L", _p.Files.FindTarget(newer, newerText));
         Assert.Equal("H", _p.Files.FindTarget(older, olderText));

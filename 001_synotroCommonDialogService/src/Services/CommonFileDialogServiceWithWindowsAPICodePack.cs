@@ -18,7 +18,7 @@ namespace synotro.CommonDialogService.Services
         /// </summary>
         public bool ShowDialog(ICommonDialogSettings settings)
         {
-            var dialog = this.createDialog(settings);
+            using var dialog = this.createDialog(settings);
             // Null or unrecognised settings yield false without showing any dialog.
             if (dialog == null) { return false; }
             switch (dialog.ShowDialog())

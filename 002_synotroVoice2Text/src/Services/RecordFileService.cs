@@ -345,9 +345,9 @@ namespace synotro.Voice2Text.Services
             get
             {
                 // Reads the field directly, so RecentTextFiles or RecentTextFilesUpdate must have
-                // run first.
+                // run first. Ordered by the recording's stamp, without its channel letter.
                 var latestFile = _recentTextFiles
-                    .OrderByDescending(x => x.FullPath.Value)
+                    .OrderByDescending(x => x.FullPath.Value.FullpathToBaseFileName().Substring(LineOutFilePrefix.Length))
                     .FirstOrDefault();
 
                 if (latestFile is { })
@@ -379,10 +379,22 @@ namespace synotro.Voice2Text.Services
             TargetTextFiles.DisposeAll();
             TargetTextFiles.Clear();
 
+            // A copy, like the other target lists, so the next reset of TargetTextFiles leaves the
+            // recent entry intact.
             var latestFile = LatestTextFile;
             if (LatestTextFile is { })
             {
-                TargetTextFiles.Add(latestFile);
+                TargetTextFiles.Add(new RecordFileInfo
+                {
+                    Selected = new ReactiveProperty<bool>(latestFile.Selected.Value),
+                    FullPath = new ReactiveProperty<string>(latestFile.FullPath.Value),
+                    DisplayName = new ReactiveProperty<string>(latestFile.DisplayName.Value),
+                    FileType = new ReactiveProperty<string>(latestFile.FileType.Value),
+                    Description = new ReactiveProperty<string>(latestFile.Description.Value),
+                    TotalSeconds = new ReactiveProperty<double>(latestFile.TotalSeconds.Value),
+                    Duration = new ReactiveProperty<string>(latestFile.Duration.Value),
+                    RelationFile = new ReactiveProperty<string>(latestFile.RelationFile.Value)
+                });
             }
         }
 
@@ -557,9 +569,9 @@ namespace synotro.Voice2Text.Services
 
                 while (!comp)
                 {
-                    // Continues while the line keeps the current key. If the segment started with
-                    // no key, it also takes lines until a new key appears.
-                    while (!comp & ((key == cet) | string.IsNullOrWhiteSpace(key)))
+                    // Continues while the line keeps the current key or has no key of its own, so
+                    // a key-less line stays in the current segment and a new key ends it.
+                    while (!comp & ((key == cet) | (line != null & string.IsNullOrWhiteSpace(cet))))
                     {
                         if (line == null)
                         {

@@ -195,13 +195,13 @@ public class ConfirmSettingsViewModel : BindableBase
     {
         try
         {
-            // Unchecking every entry still sends an empty set to the service but leaves the radio
-            // choice unchanged.
+            // Unchecking every entry sends an empty set to the service only in History mode and
+            // leaves the radio choice unchanged.
             IEnumerable<RecordFileInfo> histories = RecentTextFiles.Where(x => x.Selected.Value == true);
 
             if (histories.Count() != 0) IsHistory.Value = true;
 
-            _recordFileService.HistoryTextFilesToTargetFiles(histories);
+            if (IsHistory.Value) _recordFileService.HistoryTextFilesToTargetFiles(histories);
         }
         catch (Exception ex)
         {

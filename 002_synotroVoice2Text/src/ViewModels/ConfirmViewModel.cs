@@ -97,8 +97,8 @@ public class ConfirmViewModel : BindableBase, INavigationAware
         TargetTextFiles = _recordFileService.TargetTextFiles
                                             .ToReadOnlyReactiveCollection(x => x);
 
-        // Only additions are observed; each file added to the service's target list reloads the
-        // editor with that file's lines.
+        // Only additions are observed; the first file added to the service's target list reloads
+        // the editor with that file's lines.
         TargetTextFiles.ObserveAddChanged()
                        .Subscribe(x => TargetTextChanged(x));
 
@@ -141,6 +141,9 @@ public class ConfirmViewModel : BindableBase, INavigationAware
     private void TargetTextChanged(RecordFileInfo item)
     {
         _logger.Log("".AddCallerInfo(), Category.Debug, Priority.None);
+
+        // Save and play use the first target file, so only its lines are shown.
+        if (TargetTextFiles.IndexOf(item) != 0) return;
 
         var texts = _recordFileService.LoadTextFile(item.RelationFile.Value);
 

@@ -214,9 +214,9 @@ namespace synotro.Voice2Text.ViewModels
                 {
                     IsHistory.Value = true;
                 }
-                // Runs even when nothing is selected, so clearing the selection also clears the
-                // history target.
-                _recordFileService.HistoryFilesToTargetFiles(list);
+                // In History mode it runs even when nothing is selected, so clearing the selection
+                // also clears the history target; another mode keeps its target files.
+                if (IsHistory.Value) _recordFileService.HistoryFilesToTargetFiles(list);
             }
             catch (Exception e)
             {

@@ -150,9 +150,11 @@ namespace synotro.Voice2Text.ViewModels
                 _applicationInfoService.SetMessage(string.Format(Resources.AppInfoServiceNotEntry, Resources.SettingsPageAzureText));
                 _applicationCommands.ShowFlyoutCommand.Execute("Notification");
                 canExecute = false;
+                ExecuteCommand.RaiseCanExecuteChanged();
                 return; 
             }
             canExecute = true;
+            ExecuteCommand.RaiseCanExecuteChanged();
         }
 
         private void OnUnloaded()

@@ -86,9 +86,11 @@ namespace synotro.Voice2Text.ViewModels
                 _applicationInfoService.SetMessage(string.Format(Resources.AppInfoServiceNotEntry, Resources.SettingsPageFolderText));
                 _applicationCommands.ShowFlyoutCommand.Execute("Notification");
                 canExecute = false;
+                OnExecuteCommand.RaiseCanExecuteChanged();
                 return;
             }
             canExecute = true;
+            OnExecuteCommand.RaiseCanExecuteChanged();
         }
 
         private void OnUnloaded()
