@@ -83,14 +83,14 @@ namespace synotro.Voice2Text.Core.Services
         /// サウンドを再生します。
         /// </summary>
         /// <returns></returns>
-        public async Task<bool> Play(string plyaFile, double skipOver, double take)
+        public async Task<bool> Play(string playFile, double skipOver, double take)
         {
             ErrorReason = string.Empty;
 
             IsPlayingBusy.Value = true;
             // soundPlay returns only when playback has ended, so IsPlayingBusy covers the whole
             // play.
-            bool result = await Task.Run(() => { return soundPlay(plyaFile, skipOver, take); });
+            bool result = await Task.Run(() => { return soundPlay(playFile, skipOver, take); });
             IsPlayingBusy.Value = false;
             return result;
         }
@@ -104,10 +104,10 @@ namespace synotro.Voice2Text.Core.Services
         /// サウンドを再生します。
         /// </summary>
         /// <returns></returns>
-        private bool soundPlay(string plyaFile, double skipOver, double take)
+        private bool soundPlay(string playFile, double skipOver, double take)
         {
             try {
-                using (var audioPlayer = new AudioFileReader(plyaFile)) {
+                using (var audioPlayer = new AudioFileReader(playFile)) {
                     // A zero Take plays to the end of the file.
                     var offset = new OffsetSampleProvider(
                         audioPlayer

@@ -41,7 +41,7 @@ namespace synotro.Voice2Text.Helpers
         /// <summary>
         /// "C:\a\O20240101120000.wav" → "O20240101120000"
         /// </summary>
-        public static string FullpathToBaseFileNameWithoutExtention(this string fullpath) => Path.GetFileNameWithoutExtension(fullpath);
+        public static string FullpathToBaseFileNameWithoutExtension(this string fullpath) => Path.GetFileNameWithoutExtension(fullpath);
 
         /// <summary>
         /// "hh:mm:ss" 形式の文字列

@@ -261,9 +261,9 @@ namespace synotro.Voice2Text.Services
 
         #endregion OutgoingFile
 
-        #region Margefile
+        #region MergeFile
 
-        public string MargeFiles(string[] files)
+        public string MergeFiles(string[] files)
         {
             var fileName = string.Empty;
 
@@ -320,7 +320,7 @@ namespace synotro.Voice2Text.Services
             return createFileName;
 
         }
-        #endregion Margefile
+        #endregion MergeFile
 
         #region IncomingFile
 
@@ -352,7 +352,7 @@ namespace synotro.Voice2Text.Services
 
                 if (latestFile is { })
                 {
-                    var date = latestFile.RelationFile.Value.FullpathToBaseFileNameWithoutExtention();
+                    var date = latestFile.RelationFile.Value.FullpathToBaseFileNameWithoutExtension();
                     // The text file's base name ends in its 14-digit stamp. Shorter names show no
                     // date.
                     if (date.Length > 14)
@@ -407,7 +407,7 @@ namespace synotro.Voice2Text.Services
             foreach (var item in items)
             {
                 var dura = _soundService.GetWavFileDuration(item.Value.FullPath.Value);
-                var date = item.Value.RelationFile.Value.FullpathToBaseFileNameWithoutExtention();
+                var date = item.Value.RelationFile.Value.FullpathToBaseFileNameWithoutExtension();
                 if (date.Length > 14)
                 {
                     date = date.Substring(date.Length - 14, 14).ConvertToDateTimeFormat();

@@ -89,9 +89,9 @@ public class ConfirmSettingsViewModel : BindableBase
 
         // All three radio properties share one handler, which acts only on the one that turns
         // true.
-        IsLatest.Subscribe(x => { OnConfirmTargetTypeChaneged(x, TargetType.Latest); });
-        IsHistory.Subscribe(x => { OnConfirmTargetTypeChaneged(x, TargetType.History); });
-        IsSpecific.Subscribe(x => { OnConfirmTargetTypeChaneged(x, TargetType.Specific); });
+        IsLatest.Subscribe(x => { OnConfirmTargetTypeChanged(x, TargetType.Latest); });
+        IsHistory.Subscribe(x => { OnConfirmTargetTypeChanged(x, TargetType.History); });
+        IsSpecific.Subscribe(x => { OnConfirmTargetTypeChanged(x, TargetType.Specific); });
 
         IsOpenChangedCommand = new DelegateCommand<object>(OnIsOpenChanged, o => true);
         ReferenceCommand = new DelegateCommand(OnReference, () => true);
@@ -106,7 +106,7 @@ public class ConfirmSettingsViewModel : BindableBase
     }
 
     // ラジオボタンが変化
-    private void OnConfirmTargetTypeChaneged(bool check, TargetType checkedtype)
+    private void OnConfirmTargetTypeChanged(bool check, TargetType checkedtype)
     {
         if (check == false) return;
 

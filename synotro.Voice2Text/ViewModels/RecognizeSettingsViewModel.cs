@@ -66,19 +66,19 @@ namespace synotro.Voice2Text.ViewModels
             //対象：最新ファイル
             IsLatest.Subscribe(x =>
             {
-                OnTargetTypeChaneged(x, TargetType.Latest);
+                OnTargetTypeChanged(x, TargetType.Latest);
             });
 
             //対象：記録ラジオボタン
             IsHistory.Subscribe(x =>
             {
-                OnTargetTypeChaneged(x, TargetType.History);
+                OnTargetTypeChanged(x, TargetType.History);
             });
 
             //対象：直接指定
             IsSpecific.Subscribe(x =>
             {
-                OnTargetTypeChaneged(x, TargetType.Specific);
+                OnTargetTypeChanged(x, TargetType.Specific);
             });
 
             #endregion
@@ -123,7 +123,7 @@ namespace synotro.Voice2Text.ViewModels
 
         #region "メソッド"
 
-        private void OnTargetTypeChaneged(bool check, TargetType checkedtype)
+        private void OnTargetTypeChanged(bool check, TargetType checkedtype)
         {
             // Each radio button's subscription fires for both check and uncheck; only the checked
             // one sets the target files, so switching does not run twice.

@@ -221,7 +221,7 @@ namespace synotro.Voice2Text.ViewModels
                 // ―  録画ファイルを保存するフォルダが、設定済みか確認する
                 if (!canExecutePlay()) { return; }
                 // ―  APIキーが、設定済みか確認する
-                if (!canExecureRecognize()) { return; }
+                if (!canExecuteRecognize()) { return; }
  
                 //  ―  APIキー，エンドポイント情報を設定する
                 _speechRecognizeService.SubscriptionKey.Value = _applicationConfigService.GetCurrentItem("AzureKey");
@@ -261,7 +261,7 @@ namespace synotro.Voice2Text.ViewModels
         /// The key and region are checked again at run time because OnLoaded only checks them when
         /// the page loads.
         /// </summary>
-        private bool canExecureRecognize()
+        private bool canExecuteRecognize()
         {
             bool result = false;
 
@@ -337,7 +337,7 @@ namespace synotro.Voice2Text.ViewModels
                 {
                     src[i] = file; i++;
                 }
-                ResultFile.Value = _recordFileService.MargeFiles(src);
+                ResultFile.Value = _recordFileService.MergeFiles(src);
             }
             _recordFileService.RecognizeTime = DateTime.Now;
             _applicationInfoService.SetMessage(string.Format(Resources.msgResultFileIs, ResultFile.Value));

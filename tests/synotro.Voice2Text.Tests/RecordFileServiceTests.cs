@@ -32,17 +32,17 @@ public class RecordFileServiceTests
     }
 
     [Fact]
-    public void MargeFilesInterleavesChannelsByTimeWithTheirTags()
+    public void MergeFilesInterleavesChannelsByTimeWithTheirTags()
     {
         var o = _p.Text("O1-2.txt", "00:00:00 - 00:00:01 one", "00:00:05 - 00:00:06 three");
         var i = _p.Text("I1-2.txt", "00:00:02 - 00:00:03 two");
 
-        var merged = _p.Files.MargeFiles(new[] { o, i });
+        var merged = _p.Files.MergeFiles(new[] { o, i });
 
         Assert.Equal(Path.Combine(_p.Folder, "MO1-2.txt"), merged);
         Assert.Equal(new[] { "00:00:00 - 00:00:01 [O]one", "00:00:02 - 00:00:03 [I]two", "00:00:05 - 00:00:06 [O]three" },
             File.ReadAllLines(merged));
-        Assert.Equal(string.Empty, _p.Files.MargeFiles(new[] { o, "" }));
+        Assert.Equal(string.Empty, _p.Files.MergeFiles(new[] { o, "" }));
     }
 
     [Fact]

@@ -14,7 +14,7 @@ namespace synotro.Voice2Text.Core.Contracts.Services
         ReactiveProperty<bool> UseMicrophone { get; set; }
         ReactiveProperty<double> CurrentTrackPosition { get; set; }
 
-        Task<bool> Play(string plyaFile, double skipOver, double take);
+        Task<bool> Play(string playFile, double skipOver, double take);
         void PlayStop();
         void Start(string[] saveFiles);
         void Stop();

@@ -20,7 +20,7 @@ namespace synotro.Voice2Text.Contracts.Services
         void HistoryFilesToTargetFiles(IEnumerable<RecordFileInfo> selectFiles);
         void SpecificFileToTargetFiles(RecordFileInfo specificFile);
         string[] CreateNewVoiceFileName(string rootFolder);
-        string MargeFiles(string[] files);
+        string MergeFiles(string[] files);
 
         ObservableCollection<RecordFileInfo> TargetTextFiles { get; }
         ObservableCollection<RecordFileInfo> RecentTextFiles { get; set; }
