@@ -23,12 +23,12 @@ namespace synotro.Voice2Text.Core.Services
     {
         private ILoggerFacade _logger;
         private System.Timers.Timer playtimer = new System.Timers.Timer();
-        private AudioFileReader _audioPlayer;
-        private WaveOutEvent _playbackState;
-        private IWaveIn _waveIn1;
-        private IWaveIn _waveIn2;
-        private WaveFileWriter _writer1;
-        private WaveFileWriter _writer2;
+        private AudioFileReader _audioReader;
+        private WaveOutEvent _waveOut;
+        private IWaveIn _microphoneIn;
+        private IWaveIn _loopbackIn;
+        private WaveFileWriter _microphoneWriter;
+        private WaveFileWriter _loopbackWriter;
 
         public ReactiveProperty<bool> IsPlayingBusy { get; set; }
         public ReactiveProperty<bool> IsRecordingBusy { get; set; }
@@ -74,8 +74,8 @@ namespace synotro.Voice2Text.Core.Services
         {
             // The position comes from the reader's own clock, so it counts from the start of the
             // file. For example, skipOver 10 and take 5 report about 10 to 15 seconds.
-            if (_playbackState?.PlaybackState == PlaybackState.Playing) {
-                CurrentTrackPosition.Value = _audioPlayer.CurrentTime.TotalSeconds;
+            if (_waveOut?.PlaybackState == PlaybackState.Playing) {
+                CurrentTrackPosition.Value = _audioReader.CurrentTime.TotalSeconds;
             }
         }
 
@@ -97,7 +97,7 @@ namespace synotro.Voice2Text.Core.Services
 
         public void PlayStop()
         {
-            _playbackState.Stop();
+            _waveOut.Stop();
         }
 
         /// <summary>
@@ -107,27 +107,27 @@ namespace synotro.Voice2Text.Core.Services
         private bool soundPlay(string playFile, double skipOver, double take)
         {
             try {
-                using (var audioPlayer = new AudioFileReader(playFile)) {
+                using (var audioReader = new AudioFileReader(playFile)) {
                     // A zero Take plays to the end of the file.
                     var offset = new OffsetSampleProvider(
-                        audioPlayer
+                        audioReader
                     ) {
                         SkipOver = TimeSpan.FromSeconds(skipOver),
                         Take = TimeSpan.FromSeconds(take),
                     };
 
-                    using var playbackState = new WaveOutEvent();
+                    using var waveOut = new WaveOutEvent();
 
-                    _audioPlayer = audioPlayer;
-                    _playbackState = playbackState;
+                    _audioReader = audioReader;
+                    _waveOut = waveOut;
 
                     playtimer.Start();
 
-                    playbackState.Init(offset);
-                    playbackState.Play();
+                    waveOut.Init(offset);
+                    waveOut.Play();
                     // プレイ中の空回し、止めると最後まで再生できない
                     do {
-                    } while (playbackState.PlaybackState == PlaybackState.Playing);
+                    } while (waveOut.PlaybackState == PlaybackState.Playing);
 
                     // The timer stops only after the loop has seen playback leave Playing, so
                     // updates cover the whole stretch.
@@ -172,22 +172,22 @@ namespace synotro.Voice2Text.Core.Services
         /// <param name="saveFile">保存先ファイル名</param>
         private void recordLoopback(string saveFile)
         {
-            _waveIn2 = new WasapiLoopbackCapture();
+            _loopbackIn = new WasapiLoopbackCapture();
             // The writer takes the capture's own format, so the captured bytes are written
             // unchanged.
-            _writer2 = new WaveFileWriter(saveFile, _waveIn2.WaveFormat);
+            _loopbackWriter = new WaveFileWriter(saveFile, _loopbackIn.WaveFormat);
 
-            _waveIn2.DataAvailable +=
+            _loopbackIn.DataAvailable +=
             (object s, WaveInEventArgs e) => {
-                _writer2.Write(e.Buffer, 0, e.BytesRecorded);
+                _loopbackWriter.Write(e.Buffer, 0, e.BytesRecorded);
             };
 
-            _waveIn2.RecordingStopped +=
+            _loopbackIn.RecordingStopped +=
             (object s, StoppedEventArgs e) => {
                 // Closing the writer completes the WAV header lengths. The file should not be read
                 // before this handler has run.
-                _writer2?.Close();
-                _waveIn2?.Dispose();
+                _loopbackWriter?.Close();
+                _loopbackIn?.Dispose();
                 IsRecordingBusy.Value = false;
                 // Runs on the capture thread, where a throw would end the program, so a device
                 // error is logged instead.
@@ -197,7 +197,7 @@ namespace synotro.Voice2Text.Core.Services
                 }
             };
 
-            _waveIn2.StartRecording();
+            _loopbackIn.StartRecording();
         }
 
         /// <summary>
@@ -206,19 +206,19 @@ namespace synotro.Voice2Text.Core.Services
         /// <param name="saveFile">保存先ファイル名</param>
         private void recordMicrophone(string saveFile)
         {
-            _waveIn1 = new WaveIn();
+            _microphoneIn = new WaveIn();
             // The writer uses WaveIn's default format, which is 8 kHz, 16-bit, mono.
-            _writer1 = new WaveFileWriter(saveFile, _waveIn1.WaveFormat);
+            _microphoneWriter = new WaveFileWriter(saveFile, _microphoneIn.WaveFormat);
 
-            _waveIn1.DataAvailable +=
+            _microphoneIn.DataAvailable +=
             (object s, WaveInEventArgs e) => {
-                _writer1.Write(e.Buffer, 0, e.BytesRecorded);
+                _microphoneWriter.Write(e.Buffer, 0, e.BytesRecorded);
             };
 
-            _waveIn1.RecordingStopped +=
+            _microphoneIn.RecordingStopped +=
             (object s, StoppedEventArgs e) => {
-                _writer1?.Close();
-                _waveIn1?.Dispose();
+                _microphoneWriter?.Close();
+                _microphoneIn?.Dispose();
                 IsRecordingBusy.Value = false;
                 // Runs on the capture thread, where a throw would end the program, so a device
                 // error is logged instead.
@@ -228,7 +228,7 @@ namespace synotro.Voice2Text.Core.Services
                 }
             };
 
-            _waveIn1.StartRecording();
+            _microphoneIn.StartRecording();
         }
 
         /// <summary>
@@ -238,8 +238,8 @@ namespace synotro.Voice2Text.Core.Services
         {
             // Stopping is asynchronous. The files are finished in RecordingStopped, not when this
             // returns.
-            _waveIn1?.StopRecording();
-            _waveIn2?.StopRecording();
+            _microphoneIn?.StopRecording();
+            _loopbackIn?.StopRecording();
         }
 
         /// <summary>
@@ -275,8 +275,6 @@ namespace synotro.Voice2Text.Core.Services
         /// <returns></returns>
         public bool convertWavFormat(string wavFile, int sampleRate, int sampleBits, int channels)
         {
-            bool result = true;
-
             var fileInfo = new System.IO.FileInfo(wavFile);
             // Strips the extension, so "talk.wav" becomes "talk".
             var title = fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length);
@@ -303,7 +301,7 @@ namespace synotro.Voice2Text.Core.Services
             System.IO.File.Move(outputFile, wavFile);
             System.IO.File.Delete(originalFile);
 
-            return result;
+            return true;
         }
 
         #region IDisposable Support
@@ -343,14 +341,12 @@ namespace synotro.Voice2Text.Core.Services
 
         public TimeSpan GetWavFileDuration(string fileName)
         {
-            var duration = TimeSpan.MinValue;
             using ( var reader = new WaveFileReader(fileName))
             {
                 // TotalTime follows from the data length and the byte rate. For example, 960000
                 // bytes at 32000 bytes/s gives 30 s.
-                duration = reader.TotalTime;
+                return reader.TotalTime;
             }
-            return duration;
         }
 
     }
