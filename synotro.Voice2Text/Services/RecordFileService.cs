@@ -49,13 +49,13 @@ namespace synotro.Voice2Text.Services
                 if (latestFile is { })
                 {
                     var basefilename = latestFile.FullPath.Value.FullpathToBaseFileName();
-                    basefilename = basefilename.Substring(1, basefilename.Length - 1);
+                    basefilename = basefilename.Substring(LineOutFilePrefix.Length, basefilename.Length - LineOutFilePrefix.Length);
 
                     // RecentFiles is non-null here because FirstOrDefault returned an item.
                     foreach (var file in RecentFiles.Where(x => 
                     { 
                         var basefilename1 = x.FullPath.Value.FullpathToBaseFileName();
-                        basefilename1 = basefilename1.Substring(1, basefilename1.Length - 1);
+                        basefilename1 = basefilename1.Substring(LineOutFilePrefix.Length, basefilename1.Length - LineOutFilePrefix.Length);
                         return basefilename1 == basefilename;
                     }))
                     {
@@ -192,9 +192,8 @@ namespace synotro.Voice2Text.Services
                          .OrderByDescending(x =>
                          {
                              var fileName = new FileInfo(x).Name;
-                             var tmp = fileName.Length - LineOutFilePrefix.Length;
                              return fileName.Substring(LineOutFilePrefix.Length,
-                                 tmp);
+                                 fileName.Length - LineOutFilePrefix.Length);
 
                          })
                          .Take(RecentLimit))
@@ -232,7 +231,7 @@ namespace synotro.Voice2Text.Services
                         Selected = new ReactiveProperty<bool>(false),
                         FullPath = new ReactiveProperty<string>(item),
                         DisplayName = new ReactiveProperty<string>(dt.ToString("g")),
-                        FileType = new ReactiveProperty<string>(fileName.Substring(0, 1)),
+                        FileType = new ReactiveProperty<string>(fileName.Substring(0, LineOutFilePrefix.Length)),
                         Description = new ReactiveProperty<string>(string.Empty),
                         Duration = new ReactiveProperty<string>(string.Empty),
                         TotalSeconds = new ReactiveProperty<double>(0),
@@ -285,7 +284,7 @@ namespace synotro.Voice2Text.Services
                 var fileInfo = new FileInfo(file);
                 // The first letter of each input name marks its channel in the merged lines, as in
                 // "[O]" or "[I]".
-                var lineHeader = fileInfo.Name.Substring(0, 1);
+                var lineHeader = fileInfo.Name.Substring(0, LineOutFilePrefix.Length);
 
                 if (string.IsNullOrWhiteSpace(headerLetter)) 
                     headerLetter = lineHeader;
@@ -522,8 +521,8 @@ namespace synotro.Voice2Text.Services
                 searchResult = "H";
                 // The index comes from the same filtered sequence, so it always points at a
                 // matching entry.
-                var favo = find.FirstOrDefault().Index;
-                _recentTextFiles[favo].Selected.Value = true;
+                var index = find.FirstOrDefault().Index;
+                _recentTextFiles[index].Selected.Value = true;
             }
 
             return searchResult;
@@ -538,79 +537,74 @@ namespace synotro.Voice2Text.Services
             LoadTextFile(string fileName)
         {
             var contents = new ObservableCollection<TextFileInfo>();
-            var fst = string.Empty;
-            var fet = string.Empty;
-            var cst = string.Empty;
-            var cet = string.Empty;
+            var segmentStart = string.Empty;
+            var segmentEnd = string.Empty;
+            var segmentText = string.Empty;
+            var lineKey = string.Empty;
             var key = string.Empty;
             var comp = false;
 
 
-            using (StreamReader rs = new StreamReader(fileName))
+            using (StreamReader reader = new StreamReader(fileName))
             {
-                var line = string.Empty;
-                var tfi = new TextFileInfo(); ;
-
-                line = rs.ReadLine();
+                var line = reader.ReadLine();
                 // The first line's key seeds both the current key and the segment times.
-                cet = getKey(line);
-                key = cet;
+                lineKey = getKey(line);
+                key = lineKey;
 
-                if (string.IsNullOrWhiteSpace(cet))
+                if (string.IsNullOrWhiteSpace(lineKey))
                 {
-                    fst = "00:00:00";
-                    fet = "00:00:00";
+                    segmentStart = "00:00:00";
+                    segmentEnd = "00:00:00";
                 }
                 else
                 {
-                    fst = cet.Substring(0, 8);
-                    fet = cet.Substring(11, 8);
+                    segmentStart = lineKey.Substring(0, 8);
+                    segmentEnd = lineKey.Substring(11, 8);
                 }
 
                 while (!comp)
                 {
                     // Continues while the line keeps the current key or has no key of its own, so
                     // a key-less line stays in the current segment and a new key ends it.
-                    while (!comp & ((key == cet) | (line != null & string.IsNullOrWhiteSpace(cet))))
+                    while (!comp & ((key == lineKey) | (line != null & string.IsNullOrWhiteSpace(lineKey))))
                     {
                         if (line == null)
                         {
                             comp = true;
                             break;
                         }
-                        if (string.IsNullOrWhiteSpace(cet))
+                        if (string.IsNullOrWhiteSpace(lineKey))
                         {
-                            cst = cst + line + Environment.NewLine;
+                            segmentText = segmentText + line + Environment.NewLine;
                         }
                         else
                         {
-                            fst = cet.Substring(0, 8);
-                            fet = cet.Substring(11, 8);
+                            segmentStart = lineKey.Substring(0, 8);
+                            segmentEnd = lineKey.Substring(11, 8);
                             // Removes the key and keeps only the text after the first 20
                             // characters.
-                            cst = cst + line.Substring(20, line.Length - 20) + Environment.NewLine;
+                            segmentText = segmentText + line.Substring(20, line.Length - 20) + Environment.NewLine;
                         }
 
-                        line = rs.ReadLine();
-                        cet = getKey(line);
+                        line = reader.ReadLine();
+                        lineKey = getKey(line);
                     }
 
                     // Strips trailing CR and LF characters, so blank lines at the end of a segment
                     // are dropped too.
-                    cst = cst.TrimEnd(Environment.NewLine.ToCharArray());
-                    tfi = new TextFileInfo()
+                    segmentText = segmentText.TrimEnd(Environment.NewLine.ToCharArray());
+                    contents.Add(new TextFileInfo()
                     {
-                        Start = new ReactiveProperty<string>(fst),
-                        End = new ReactiveProperty<string>(fet),
-                        Contents = new ReactiveProperty<string>(cst),
-                    };
+                        Start = new ReactiveProperty<string>(segmentStart),
+                        End = new ReactiveProperty<string>(segmentEnd),
+                        Contents = new ReactiveProperty<string>(segmentText),
+                    });
 
-                    contents.Add(tfi);
-
-                    cst = string.Empty;
+                    segmentText = string.Empty;
                     // The key that ended the inner loop starts the next segment, and that line is
                     // still unconsumed in line.
-                    key = cet;
+                    key = lineKey;
                 }
             }
 
@@ -628,8 +622,8 @@ namespace synotro.Voice2Text.Services
             {
                 var start = line.Substring(0, 8);
                 var end = line.Substring(11, 8);
-                var bf1 = DateTime.TryParse(start, out var st);
-                var bf2 = DateTime.TryParse(end, out var ed);
+                DateTime.TryParse(start, out var st);
+                DateTime.TryParse(end, out var ed);
                 if ((st != DateTime.MinValue) & (ed != DateTime.MinValue))
                 {
                     rtn = line.Length < 20 ? string.Empty : line.Substring(0, 20);
@@ -645,14 +639,14 @@ namespace synotro.Voice2Text.Services
         /// </summary>
         public void SaveTextFile(string fileName, List<TextFileInfo> contents)
         {
-            using (StreamWriter rs = new StreamWriter(fileName))
+            using (StreamWriter writer = new StreamWriter(fileName))
             {
                 foreach (var line in contents)
                 {
                     var output = string.IsNullOrWhiteSpace(line.Start.Value)
                         ? line.Contents.Value ?? ""
                         : $"{line.Start.Value} - {line.End.Value} {line.Contents.Value}";
-                    rs.WriteLine(output);
+                    writer.WriteLine(output);
                 }
             }
         }
