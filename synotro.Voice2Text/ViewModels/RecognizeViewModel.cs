@@ -119,11 +119,9 @@ namespace synotro.Voice2Text.ViewModels
             ExecuteCommand = new DelegateCommand(ExecuteAction, () => canExecute);
             CancelCommand = new DelegateCommand(CancelAction, () => true);
             LanguageList = new ReactiveCollection<KeyValuePair<string, string>>();
-            // SupportLanguages must be a Dictionary<string, string>. With any other type the cast
-            // yields null and the foreach throws.
-            foreach (KeyValuePair<string, string> lang in _speechRecognizeService.SupportLanguages as Dictionary<string, string>) 
+            foreach (KeyValuePair<string, string> lang in _speechRecognizeService.SupportLanguages) 
             { 
-                LanguageList.Add(new KeyValuePair<string, string>(lang.Key, lang. Value)); 
+                LanguageList.Add(lang); 
             }
             // Only the first file present at construction is marked as selected; files added later
             // are left unselected here.

@@ -176,14 +176,13 @@ public class ShellViewModel : BindableBase
             // Matches only when the URI text equals the Tag exactly. A main-menu match leaves the
             // options selection untouched; otherwise the options selection is set, to null when
             // nothing matches.
-            var matched = MenuItems.OfType<HamburgerMenuItem>()
+            var matched = MenuItems
                 .FirstOrDefault(i => e.Uri.ToString() == i.Tag?.ToString());
 
             if (matched != null)
                 SelectedMenuItem = matched;
             else
                 SelectedOptionsMenuItem = OptionMenuItems
-                    .OfType<HamburgerMenuItem>()
                     .FirstOrDefault(i => e.Uri.ToString() == i.Tag?.ToString());
 
             // A change here re-runs OnCanGoBack through the back command's source, which replaces
