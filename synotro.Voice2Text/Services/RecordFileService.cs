@@ -49,13 +49,13 @@ namespace synotro.Voice2Text.Services
                 if (latestFile is { })
                 {
                     var basefilename = latestFile.FullPath.Value.FullpathToBaseFileName();
-                    basefilename = basefilename.Substring(LineOutFilePrefix.Length, basefilename.Length - LineOutFilePrefix.Length);
+                    basefilename = basefilename.Substring(LineOutFilePrefix.Length);
 
                     // RecentFiles is non-null here because FirstOrDefault returned an item.
                     foreach (var file in RecentFiles.Where(x => 
                     { 
                         var basefilename1 = x.FullPath.Value.FullpathToBaseFileName();
-                        basefilename1 = basefilename1.Substring(LineOutFilePrefix.Length, basefilename1.Length - LineOutFilePrefix.Length);
+                        basefilename1 = basefilename1.Substring(LineOutFilePrefix.Length);
                         return basefilename1 == basefilename;
                     }))
                     {
@@ -192,8 +192,7 @@ namespace synotro.Voice2Text.Services
                          .OrderByDescending(x =>
                          {
                              var fileName = new FileInfo(x).Name;
-                             return fileName.Substring(LineOutFilePrefix.Length,
-                                 fileName.Length - LineOutFilePrefix.Length);
+                             return fileName.Substring(LineOutFilePrefix.Length);
 
                          })
                          .Take(RecentLimit))
@@ -381,7 +380,7 @@ namespace synotro.Voice2Text.Services
             // A copy, like the other target lists, so the next reset of TargetTextFiles leaves the
             // recent entry intact.
             var latestFile = LatestTextFile;
-            if (LatestTextFile is { })
+            if (latestFile is { })
             {
                 TargetTextFiles.Add(new RecordFileInfo
                 {
